@@ -541,7 +541,7 @@ namespace CDIntf
 
 				nEvent = RegisterWindowMessage("PDF Driver Event");
 
-				CreateHandle(new CreateParams());
+				CreateHandle(new CreateParams { Caption = "" });
 
 				StringBuilder Str = new StringBuilder(256);
 				GetClassName(this.Handle, Str, Str.Capacity);
