@@ -98,7 +98,7 @@ struct Doc
 	string owner, user;
 	bool linear = false;
 };
-static std::map<intptr_t, Doc> docs;
+static std::map<intptr_t, Doc>& docs = *new std::map<intptr_t, Doc>;	// left open at exit: qpdf's own statics may be gone by then
 
 static Doc& doc(void* h)
 {

@@ -548,6 +548,19 @@ namespace CDIntf
 				ClassName = Str.ToString();
 			}
 
+			// Mono's X11 driver destroys only the windows of controls: there the handle is let go instead.
+			public override void DestroyHandle()
+			{
+				try
+				{
+					base.DestroyHandle();
+				}
+				catch (InvalidCastException)
+				{
+					ReleaseHandle();
+				}
+			}
+
 			protected override void WndProc(ref System.Windows.Forms.Message aMessage)
 			{
 				base.WndProc(ref aMessage);
