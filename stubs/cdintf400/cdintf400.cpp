@@ -81,6 +81,15 @@ static string xml(const string& s)
 	return escape(s, "&<>\"", [](char c) -> string { return c == '&' ? "&amp;" : c == '<' ? "&lt;" : c == '>' ? "&gt;" : "&quot;"; });
 }
 
+// The page's own resource dictionary, made to hold a dictionary of the given kind (/Font, /XObject).
+static OH resources(QPDFPageObjectHelper page, const char* kind)
+{
+	OH res = page.getAttribute("/Resources", true);
+	if (!res.isDictionary()) page.getObjectHandle().replaceKey("/Resources", res = OH::newDictionary());
+	if (!res.getKey(kind).isDictionary()) res.replaceKey(kind, OH::newDictionary());
+	return res;
+}
+
 // Draws content over (above) or under a page's own content.
 static void layer(QPDF& q, QPDFPageObjectHelper page, const string& content, bool above)
 {
@@ -196,9 +205,7 @@ extern "C" int DocMerge(void* h, void* hSrc, int repeat, int above)
 			if (s >= src.size()) break;
 			if (!forms[s].isInitialized()) forms[s] = dst.copyForeignObject(QPDFPageObjectHelper(src[s]).getFormXObjectForPage());
 			QPDFPageObjectHelper page(pages[i]);
-			OH res = page.getAttribute("/Resources", true);
-			if (!res.isDictionary()) page.getObjectHandle().replaceKey("/Resources", res = OH::newDictionary());
-			if (!res.getKey("/XObject").isDictionary()) res.replaceKey("/XObject", OH::newDictionary());
+			OH res = resources(page, "/XObject");
 			int suffix = 1;
 			string name = res.getUniqueResourceName("/CDMerge", suffix);
 			res.getKey("/XObject").replaceKey(name, forms[s]);
@@ -431,10 +438,7 @@ static void post(Window window, int job, int event, intptr_t hdc)
 
 static void watermark(QPDF& q, QPDFPageObjectHelper page, Printer& p)
 {
-	OH res = page.getAttribute("/Resources", true);
-	if (!res.isDictionary()) page.getObjectHandle().replaceKey("/Resources", res = OH::newDictionary());
-	if (!res.getKey("/Font").isDictionary()) res.replaceKey("/Font", OH::newDictionary());
-	res.getKey("/Font").replaceKey("/CDWatermark", OH::parse("<< /Type /Font /Subtype /Type1 /BaseFont /Helvetica >>"));
+	resources(page, "/Font").getKey("/Font").replaceKey("/CDWatermark", OH::parse("<< /Type /Font /Subtype /Type1 /BaseFont /Helvetica >>"));
 	double a = p.wmAngle * M_PI / 180, top = page.getMediaBox().getArrayAsRectangle().ury;
 	char content[256];
 	snprintf(content, sizeof content, "q BT /CDWatermark %d Tf %.3f %.3f %.3f rg %.4f %.4f %.4f %.4f %d %.0f Tm (", p.wmSize,
@@ -543,8 +547,10 @@ extern "C" int SetDefaultConfig(void* h)
 extern "C" int SetWatermark(void* h, const char* text, const char*, int size, int angle, int color, int x, int y, int foreground)
 {
 	Printer* p = printer(h);
-	if (p) *p = Printer{p->name, p->windowClass, text ? text : "", p->s, size, angle, color, x, y, foreground};
-	return p != nullptr;
+	if (!p) return 0;
+	p->watermark = text ? text : "";
+	p->wmSize = size, p->wmAngle = angle, p->wmColor = color, p->wmX = x, p->wmY = y, p->wmForeground = foreground;
+	return 1;
 }
 
 extern "C" int SetDefaultPrinter(void* h)
