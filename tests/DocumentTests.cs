@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
+using System.Text;
 using CDIntf;
 using Xunit;
 
@@ -15,6 +17,10 @@ namespace CDIntf.Tests
 
 		public void Dispose() { Directory.Delete(dir, true); }
 
+		[DllImport("libc")]
+		static extern int readlink(string path, byte[] target, int size);
+		static string Link(string path) { var b = new byte[4096]; return Encoding.UTF8.GetString(b, 0, Math.Max(0, readlink(path, b, b.Length))); }
+
 		[Fact]
 		public void OpenSaveReopen()
 		{
@@ -22,6 +28,8 @@ namespace CDIntf.Tests
 			Assert.True(doc.Save(F("b.pdf")));
 			Assert.True(doc.Close());
 			Assert.Equal("Hello\n", Pdf.Text(F("b.pdf")));
+			Assert.True(doc.Open(F("a.pdf"), "") && doc.Open(F("b.pdf"), ""));
+			Assert.DoesNotContain(F("a.pdf"), Directory.GetFiles("/proc/self/fd").Select(fd => Link(fd)));
 		}
 
 		[Fact]

@@ -56,7 +56,8 @@ namespace CDIntf
 		 *===============*/
 		public bool Open(string Filename, string Password)
 		{	
-
+			if (hDoc != IntPtr.Zero)
+				Close();
 			if (CDintfDll.DocOpen(ref hDoc, Filename, Password) < 0)
 			{
 				return (false);
@@ -73,6 +74,7 @@ namespace CDIntf
 			{
 				return (false);
 			}
+			hDoc = IntPtr.Zero;
 			return (true);
 		}
 		
