@@ -230,9 +230,9 @@ namespace CDIntf
 				JpegOptions = acJpegExportOptions.acJpegExportOptionsMedium;
 			}
 			nOptions = (uint) JpegOptions;
-			uint Resolution = (nOptions & 0xFFFF);
-			uint Quality = nOptions >> 16;
-			if (CDintfDll.DocConvertToJPEG(hDoc, FileName, Quality, Resolution) < 0)
+			uint Level = (nOptions & 0xFFFF);
+			uint Resolution = nOptions >> 16;
+			if (CDintfDll.DocConvertToJPEG(hDoc, FileName, Resolution, Level) < 0)
 			{
 				return (false);
 			}
