@@ -165,25 +165,25 @@ namespace Taldetix.Presentation.Compare.Common
 		{
 			StringBuilder sb = new StringBuilder();
 			sb.AppendLine("Parameters:");
-			sb.AppendLine("     " + (char) 47 + "load <comparison file>");
-			sb.AppendLine("     " + (char) 47 + "original <presentation file>");
-			sb.AppendLine("     " + (char) 47 + "modified <presentation file>");
-			sb.AppendLine("     " + (char) 47 + "theme <comparison theme name>");
-			sb.AppendLine("     " + (char) 47 + "save <comparison file>");
-            sb.AppendLine("     " + (char)47 + "report <pdf report file name>");
-			sb.AppendLine("     " + (char) 47 + "showselector");
-			sb.AppendLine("     " + (char) 47 + "resetwindowlayout");
-			sb.AppendLine("     " + (char) 47 + "noapply");
+			sb.AppendLine("     /load <comparison file>");
+			sb.AppendLine("     /original <presentation file>");
+			sb.AppendLine("     /modified <presentation file>");
+			sb.AppendLine("     /theme <comparison theme name>");
+			sb.AppendLine("     /save <comparison file>");
+            sb.AppendLine("     /report <pdf report file name>");
+			sb.AppendLine("     /showselector");
+			sb.AppendLine("     /resetwindowlayout");
+			sb.AppendLine("     /noapply");
 			sb.AppendLine("");
 			sb.AppendLine("Examples:");
-			sb.AppendFormat("     {0}.exe " + (char) 47 + "load \"c:\\savedComparison.wpf\"", appName);
+			sb.AppendFormat("     {0}.exe /load \"c:\\savedComparison.wpf\"", appName);
 			sb.AppendLine();
 			sb.AppendLine();
-			sb.AppendFormat("     {0}.exe " + (char) 47 + "original \"c:\\original.ppt\"", appName);
+			sb.AppendFormat("     {0}.exe /original \"c:\\original.ppt\"", appName);
 			sb.AppendLine();
-			sb.AppendLine("                     " + (char) 47 + "modified \"c:\\modified.ppt\"");
-			sb.AppendLine("                     " + (char) 47 + "theme \"Detect All Changes\"");
-			sb.AppendLine("                     " + (char) 47 + "save \"c:\\savedComparison.wpf\"");
+			sb.AppendLine("                     /modified \"c:\\modified.ppt\"");
+			sb.AppendLine("                     /theme \"Detect All Changes\"");
+			sb.AppendLine("                     /save \"c:\\savedComparison.wpf\"");
 			return sb.ToString();
 		}
     }

@@ -23,9 +23,9 @@ namespace CDIntf
 	public enum acJpegExportOptions
 	{
 		acJpegExportOptionsDefault,
-		acJpegExportOptionsLow		= (int) ((150 << 16) | 3),
-		acJpegExportOptionsMedium	= (int) ((300 << 16) | 7),
-		acJpegExportOptionsHigh	= (int) ((600 << 16) | 9)
+		acJpegExportOptionsLow		= (150 << 16) | 3,
+		acJpegExportOptionsMedium	= (300 << 16) | 7,
+		acJpegExportOptionsHigh	= (600 << 16) | 9
 	}
    
 	public enum acExcelExportOptions
