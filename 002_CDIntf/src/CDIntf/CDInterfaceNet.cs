@@ -91,7 +91,7 @@ namespace CDIntf
 		{
 			get
 			{
-				return GetPrinterParamInt("Options"); ;
+				return GetPrinterParamInt("Options");
 			}
 			set
 			{
@@ -107,7 +107,7 @@ namespace CDIntf
 		{
 			get
 			{
-				return GetPrinterParamString("File Location"); ;
+				return GetPrinterParamString("File Location");
 			}
 			set
 			{
@@ -122,7 +122,7 @@ namespace CDIntf
 		{
 			get
 			{
-				return GetPrinterParamString("File Name"); ;
+				return GetPrinterParamString("File Name");
 			}
 			set
 			{
