@@ -13,9 +13,9 @@ namespace Taldetix.Presentation.Compare.Common
         {
             lock (_threadInfoDict)
             {
-                int currentK = Thread.CurrentThread.ManagedThreadId;
-                if (_threadInfoDict.ContainsKey(currentK))
-                    _threadInfoDict.Remove(currentK);
+                int threadId = Thread.CurrentThread.ManagedThreadId;
+                if (_threadInfoDict.ContainsKey(threadId))
+                    _threadInfoDict.Remove(threadId);
             }
         }
 
@@ -25,13 +25,13 @@ namespace Taldetix.Presentation.Compare.Common
         public static ComparisonInfo RetrieveInfoForThread()
         {
             ComparisonInfo ret;
-            int currentK;
+            int threadId;
             if (Monitor.TryEnter(_threadInfoDict))
             {
                 try
                 {
-                    currentK = Thread.CurrentThread.ManagedThreadId;
-                    _threadInfoDict.TryGetValue(currentK, out ret);
+                    threadId = Thread.CurrentThread.ManagedThreadId;
+                    _threadInfoDict.TryGetValue(threadId, out ret);
                 }
                 finally
                 {
@@ -50,10 +50,10 @@ namespace Taldetix.Presentation.Compare.Common
         {
             lock (_threadInfoDict)
             {
-                int currentK = Thread.CurrentThread.ManagedThreadId;
-                if (!_threadInfoDict.ContainsKey(currentK))
-                    _threadInfoDict.Add(currentK, new ComparisonInfo());
-                return _threadInfoDict[currentK];
+                int threadId = Thread.CurrentThread.ManagedThreadId;
+                if (!_threadInfoDict.ContainsKey(threadId))
+                    _threadInfoDict.Add(threadId, new ComparisonInfo());
+                return _threadInfoDict[threadId];
             }
         }
         static readonly Dictionary<int, ComparisonInfo> _threadInfoDict = new Dictionary<int, ComparisonInfo>();
